@@ -52,10 +52,11 @@ namespace Zalvalin.Basics {
 
 
     public object CreateFactory() {
-      throw new Exception("not implemented");
+      return SqlClientFactory.Instance;
     }
 
     public void RenderSql(SqlWhereClause where) {
+      SqlUtil.RenderSql(this, where);
     }
 
 

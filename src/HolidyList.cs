@@ -45,7 +45,7 @@ namespace Zalvalin.Basics
                 string bl = holidays[datum.Date];
 
                 //es gibt den Tag, aber abhängig vom Bundesland
-                if (bundeslaender == Bundesland.None || string.IsNullOrEmpty(bl))
+                if (bundeslaender == Bundesland.Alle || string.IsNullOrEmpty(bl))
                     return true;
 
                 foreach (Bundesland state in Enum.GetValues(typeof(Bundesland)))

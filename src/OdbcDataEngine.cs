@@ -36,7 +36,7 @@ namespace Zalvalin.Basics {
     }
 
     public object CreateFactory() {
-      throw new Exception("Not implemented");
+      return OdbcFactory.Instance;
     }
 
     public DataConnection ToDataConnection(string connString) {
@@ -46,6 +46,7 @@ namespace Zalvalin.Basics {
     }
 
     public void RenderSql(SqlWhereClause where) {
+      SqlUtil.RenderSql(this, where);
     }
   }
 

@@ -212,6 +212,7 @@ namespace Zalvalin.Basics
             if (sendEmail)
             {
                 EMailUtil mail = new EMailUtil();
+                mail.From = Config.Instanz.Emails.Sender;
                 mail.MailTo = new string[] { Config.Instanz.Emails.Sender };
                 mail.Send(level.ToString(), message);
             }
@@ -251,6 +252,8 @@ namespace Zalvalin.Basics
                     subject = Path.GetFileName(FileName);
                 }
                 EMailUtil mail = new EMailUtil();
+                mail.From = Config.Instanz.Emails.Sender;
+                mail.MailTo = Config.Instanz.Emails.Recipients;
                 mail.Send(subject, txt);
             }
         }

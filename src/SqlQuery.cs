@@ -18,11 +18,7 @@ namespace Zalvalin.Basics
 
         public QryValuePair Add(String key, Object value)
         {
-            QryValuePair qv = new QryValuePair();
-            qv.Key = key;
-            qv.Value = value;
-            Parameters.Add(qv);
-            return qv;
+            return Parameters.Add(key, value);
         }
 
         /// <summary>
@@ -82,5 +78,23 @@ namespace Zalvalin.Basics
 
     public class QryValuePairList : List<QryValuePair>
     {
+        public QryValuePair Add(String key, Object value)
+        {
+            QryValuePair qv = new QryValuePair();
+            qv.Key = key;
+            qv.Value = value;
+            Add(qv);
+            return qv;
+        }
+    }
+
+    /// <summary>
+    /// Clause of a query with its parameters (written @Key); Sql is the clause as an engine's
+    /// RenderSql writes it.
+    /// </summary>
+    public class SqlWhereClause : QryValuePairList
+    {
+        public String Clause;
+        public String Sql;
     }
 }

@@ -821,4 +821,16 @@ namespace Zalvalin.Basics
             }
         }
     }
+
+    /// <summary>
+    /// Orders field names ignoring case under the current culture, as Zeichen and MembersList
+    /// compare names.
+    /// </summary>
+    public class SqlRowComparer : IComparer<String>
+    {
+        public int Compare(String x, String y)
+        {
+            return String.Compare(x, y, StringComparison.CurrentCultureIgnoreCase);
+        }
+    }
 }

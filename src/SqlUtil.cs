@@ -4,6 +4,7 @@ namespace Zalvalin.Basics
 
     using System;
     using System.Data.Common;
+    using System.Text.RegularExpressions;
 
     #endregion
 
@@ -114,6 +115,20 @@ namespace Zalvalin.Basics
             string result = SqlUtil.ToString(cmd.ExecuteScalar());
             cmd.Dispose();
             return result;
+        }
+
+        /// <summary>
+        /// Fills where.Sql from where.Clause: a name in [ ] gets the engine's brackets, and each
+        /// parameter @Key of the clause the engine's marker, PlaceHolder and key where the engine
+        /// names its parameters, PlaceHolder alone where it binds by position.
+        /// </summary>
+        public static void RenderSql(IDataEngine engine, SqlWhereClause where)
+        {
+            string sql = Regex.Replace(where.Clause, @"\[([^\]]*)\]",
+                m => engine.LeftNameBracket + m.Groups[1].Value + engine.RightNameBracket);
+            where.Sql = Regex.Replace(sql, @"@(\w+)", m =>
+                !where.Exists(p => Zeichen.Eq(p.Key, m.Groups[1].Value)) ? m.Value
+                : engine.PlaceHolder + (String.IsNullOrEmpty(engine.ParamNamePrefix) ? "" : m.Groups[1].Value));
         }
         #endregion
     }
