@@ -73,7 +73,7 @@ sealed class MailServer : IDisposable {
     if (!Directory.Exists(dir)) return new string[0];
     return Directory.GetFiles(dir).Select(f => Regex.Replace(File.ReadAllText(f),
       @"(?im)^content-transfer-encoding: base64\r?\n(?:[^\r\n]+\r?\n)*\r?\n([A-Za-z0-9+/=\r\n]+)",
-      m => Encoding.UTF8.GetString(Convert.FromBase64String(m.Groups[1].Value)))).ToArray();
+      m => m.Value.Substring(0, m.Groups[1].Index - m.Index) + Encoding.UTF8.GetString(Convert.FromBase64String(m.Groups[1].Value)))).ToArray();
   }
 
   public string Single(string text) {
