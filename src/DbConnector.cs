@@ -113,9 +113,9 @@ namespace Zalvalin.Basics {
     /// </summary>
     protected void Open(DataConnection conn, TransactionLevel level) {
       this.DataConnection = conn;
+      Ensure.IsNotNull(conn, "DataConnection is not set");
       Engine = DataEngineList.GetEngine(conn);
 
-      Ensure.IsNotNull(conn, "DataConnection is not set");
       // The message lists the config file, the base directory and the registered engines, to show
       // which add-in was not found.
       if (Engine == null) {
@@ -221,8 +221,10 @@ namespace Zalvalin.Basics {
     /// Bricht die Transaktion ab
     /// </summary>
     public void Rollback() {
-      // Transaction stays assigned after rollback, so Dispose still releases it when owned.
+      // As in Commit, the finished transaction is released, so BeginTransaction starts a new one.
       Transaction.Rollback();
+      Transaction.Dispose();
+      Transaction = null;
     }
 
 

@@ -247,12 +247,12 @@ namespace Zalvalin.Basics
             // A null value is never converted and is handed to the setter as is.
             if (value != null && fieldType != null)
             {
-                // Only nullables of non-Object types are unwrapped; Guid? keeps its type and takes
-                // the Object branch below.
+                // Only nullables of non-Object types other than DateTime are unwrapped; Guid? and
+                // DateTime? keep their type and take the Object branch below.
                 if (fieldType.IsGenericType) // nullable
                 {
                     Type[] genericArgumentsType = fieldType.GetGenericArguments();
-                    if (genericArgumentsType.Length == 1 && Type.GetTypeCode(genericArgumentsType[0]) != TypeCode.Object)
+                    if (genericArgumentsType.Length == 1 && Type.GetTypeCode(genericArgumentsType[0]) != TypeCode.Object && genericArgumentsType[0] != typeof(DateTime))
                         fieldType = genericArgumentsType[0];
                 }
 
@@ -260,7 +260,7 @@ namespace Zalvalin.Basics
                 if (tc == TypeCode.Object || tc == TypeCode.DateTime)
                 {
                     // Strings are parsed with the current culture; an empty string raises
-                    // FormatException.
+                    // FormatException for DateTime and gives null for DateTime?.
                     if (fieldType.Equals(typeof(DateTime)) && !typeof(DateTime).IsInstanceOfType(value))
                     {
                         value = (DateTime)Convert.ToDateTime(value);

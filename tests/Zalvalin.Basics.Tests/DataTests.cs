@@ -69,6 +69,11 @@ public class DataTests {
     }
     using (var db = new DbConnector(dc, TransactionLevel.WithTransaction)) {
       Assert.Equal(3, Count(db, "Kunde"));
+      db.Rollback();
+      db.BeginTransaction();
+      db.CreateCommand("DELETE FROM Kunde").ExecuteNonQuery();
+      db.Rollback();
+      Assert.Equal(3, Count(db, "Kunde"));
       Assert.Equal("Kunde", db.GetSqlName("Kunde"));
       db.Engine = DataEngineList.GetEngine(DatabaseVendor.SqlServer);
       Assert.Equal("[Kunde]", db.GetSqlName("Kunde"));
@@ -77,6 +82,7 @@ public class DataTests {
 
   [Fact]
   public void ConnectorWithoutEngineListsTheEngines() {
+    Assert.Equal("DataConnection is not set", Assert.Throws<Exception>(() => new DbConnector((DataConnection)null)).Message);
     var ex = Assert.Throws<Exception>(() => new DbConnector(new DataConnection { Vendor = DatabaseVendor.Oracle, ConnectionString = "x" }));
     Assert.Contains("No engine found for database Oracle.1", ex.Message);
     Assert.Contains("Name: SQL Server Vendor: SqlServer", ex.Message);

@@ -191,6 +191,8 @@ public class UtilTests {
     Assert.Equal(ReportLevel.Failure, probe.Level);
     Assert.Equal(new DateTime(2026, 12, 24), probe.Datum);
     Assert.Equal(new DateTime(2026, 12, 25), probe.Wann);
+    TypeUtil.SetValue(probe, "Wann", "");
+    Assert.Null(probe.Wann);
     Assert.Equal("7", probe.Text);
     Assert.True(probe.An);
     Assert.Equal(42, TypeUtil.GetValue(probe, "ZAHL"));
