@@ -4,16 +4,12 @@ namespace Zalvalin.Basics
 {
 	public enum CalendarScale { GREGORIAN }
 
-	/// <summary>
-	/// Bayern has the value 3, equal to NordrheinWestfalen | BadenWuerttemberg, so flag tests
-	/// cannot tell Bayern apart from both others combined.
-	/// </summary>
 	[Flags]
 	public enum Bundesland
 	{
 		NordrheinWestfalen = 1,
 		BadenWuerttemberg = 2,
-		Bayern = 3,
+		Bayern = 4,
 		/// <summary>
 		/// Zero means no bits set; HasFlag(Alle) is true for every value.
 		/// </summary>

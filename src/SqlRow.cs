@@ -230,9 +230,8 @@ namespace Zalvalin.Basics
                 return (DateTime)o;
             if (o == null || o == DBNull.Value)
                 return null;
-            // Only an empty string counts as no date here. Blanks are passed to Convert and follow
-            // the current culture.
-            if (o is string && string.IsNullOrEmpty((string)o))
+            // Whitespace-only strings count as no date, as in the overload below.
+            if (o is string && string.IsNullOrWhiteSpace((string)o))
                 return null;
 
             return Convert.ToDateTime(o);
@@ -365,9 +364,8 @@ namespace Zalvalin.Basics
                 {
                     ret += separator;
                 }
-                // Calls ToString on the value directly, so a null field throws here. ToString()
-                // above uses Convert.ToString, which tolerates null.
-                ret += this[key].ToString();
+                // Convert.ToString, as in ToString() above, gives "" for a null field.
+                ret += Convert.ToString(this[key]);
                 c++;
             }
             return ret;

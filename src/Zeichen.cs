@@ -188,9 +188,7 @@ namespace Zalvalin.Basics
             while (pos < lst.Length)
             {
                 int next = lst.IndexOf(",", pos);
-                // A comma at position 0 is also treated as "no further comma". The whole list is
-                // then compared as one entry, so a leading empty entry never matches.
-                if (next <= 0) next = lst.Length;
+                if (next < 0) next = lst.Length;
                 // Compares the complete entry, ignoring case, without trimming. "a, b" therefore
                 // contains " b" and not "b".
                 if (next > 0 && String.Compare(s, lst.Substring(pos, next - pos), StringComparison.CurrentCultureIgnoreCase) == 0) return true;

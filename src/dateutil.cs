@@ -56,8 +56,8 @@ namespace Zalvalin.Basics {
       if (d2.HasValue && (d2 > d1 || d1 == null)) {
         result += " " + until + " ";
         DateTime d = d2.Value;
-        // Only month and day are compared, so a same-day end in another year prints only its time.
-        if (d.Month == needed.Month && d.Day == needed.Day)
+        // Only an end on the same date as the start prints just its time.
+        if (d.Date == needed.Date)
           result += DateUtil.ToString(d, cInfo, "t");
         else if (d.Year == needed.Year)
           result += DateUtil.ToString(d, cInfo, "g");

@@ -195,6 +195,7 @@ public class DataTests {
     Assert.Equal(42m, row.GetDecimal("Zahl"));
     Assert.Equal(new DateTime(2026, 12, 24), row.GetDateTime("Datum", "yyyy-MM-dd"));
     Assert.Null(row.GetDateTime("Blank", "yyyy-MM-dd"));
+    Assert.Null(row.GetDateTime("Blank"));
     Assert.True(row.IsNull("Leer"));
     Assert.False(row.IsNull("Zahl"));
     Assert.True(row.IsNullSilent("Fehlt"));
@@ -203,6 +204,7 @@ public class DataTests {
 
     Assert.Same(row, row.ToNull());
     Assert.Null(row["Leer"]);
+    Assert.Equal(" ;2026-12-24;;;42", row.ToString(";"));
     SqlRow clone = row.Clone();
     clone["Zahl"] = 7;
     Assert.Equal("42", row["Zahl"]);
@@ -247,6 +249,7 @@ public class DataTests {
       db.CreateCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Holiday.sql"))).ExecuteNonQuery();
       db.CreateCommand("INSERT INTO Holiday VALUES ('2026-12-25', '')").ExecuteNonQuery();
       db.CreateCommand("INSERT INTO Holiday VALUES ('2026-01-06', 'BW,BY')").ExecuteNonQuery();
+      db.CreateCommand("INSERT INTO Holiday VALUES ('2027-06-03', 'Nrw')").ExecuteNonQuery();
     }
 
     Assert.True(HolidyList.IsHoliday(new DateTime(2026, 12, 25, 10, 30, 0)));
@@ -254,6 +257,9 @@ public class DataTests {
     Assert.True(HolidyList.IsHoliday(new DateTime(2026, 1, 6)));
     Assert.True(HolidyList.IsHoliday(new DateTime(2026, 1, 6), Bundesland.BW));
     Assert.False(HolidyList.IsHoliday(new DateTime(2026, 1, 6), Bundesland.Nrw));
+    Assert.True(HolidyList.IsHoliday(new DateTime(2026, 1, 6), Bundesland.BY));
+    Assert.True(HolidyList.IsHoliday(new DateTime(2027, 6, 3), Bundesland.Nrw));
+    Assert.False(HolidyList.IsHoliday(new DateTime(2027, 6, 3), Bundesland.BY));
     Assert.False(HolidyList.IsHoliday(new DateTime(2026, 12, 24)));
   }
 

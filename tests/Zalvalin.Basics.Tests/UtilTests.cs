@@ -90,6 +90,7 @@ public class UtilTests {
     Assert.Equal("24.12.2026 10:37 bis 25.12.2026 10:37", DateUtil.ToIntervall(d, d.AddDays(1), de, "bis"));
     Assert.Equal("24.12.2026 10:37", DateUtil.ToIntervall(d, d.AddHours(-1), de, "bis"));
     Assert.Equal(" bis 24.12.2026", DateUtil.ToIntervall(null, d.Date, de, "bis"));
+    Assert.Equal("24.12.2026 10:37 bis 24.12.2027 10:37", DateUtil.ToIntervall(d, d.AddYears(1), de, "bis"));
 
     Assert.Equal("1:30", DateUtil.ToDuration(1.5m));
     Assert.Equal("1:2:15", DateUtil.ToDuration(26.25m));
@@ -127,6 +128,7 @@ public class UtilTests {
     Assert.True("B".IsEntry("a,b,c"));
     Assert.False("b".IsEntry("a, b"));
     Assert.False("".IsEntry(",a"));
+    Assert.True("b".IsEntry(",a,b"));
     Assert.Equal("b", "a,b,c".Entry(1));
     Assert.Equal("c", "a;;c".Entry(1, ";;"));
     Assert.Equal("", "".Entry(0));
