@@ -48,10 +48,8 @@ namespace Zalvalin.Basics
 
         public DataConnection GetConnection(string databaseId)
         {
-            // Reads DataConnection.Number before any other test, so this throws when
-            // DataConnection is null, even if the list is empty. An empty list always yields the
-            // single DataConnection, whatever the id.
-            if (DataConnection.Number == databaseId || ConnectionList == null || ConnectionList.Count == 0)
+            // An empty list always yields the single DataConnection, whatever the id.
+            if (ConnectionList == null || ConnectionList.Count == 0 || DataConnection.Number == databaseId)
                 return this.DataConnection;
 
             for (int i = 0; i < ConnectionList.Count; i++)

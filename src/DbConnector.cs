@@ -196,9 +196,8 @@ namespace Zalvalin.Basics {
     /// Schliesst die Transaktion ab wenn vorhanden.
     /// </summary>
     public void Commit() {
-      // IsTransOwner is not checked, so on a shared connector this commits and disposes the
-      // borrowed transaction.
-      if (Transaction != null) {
+      // Only an owned transaction is committed and released; a borrowed one stays with its owner.
+      if (IsTransOwner && Transaction != null) {
         Transaction.Commit();
         Transaction.Dispose();
         Transaction = null;

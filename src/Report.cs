@@ -254,6 +254,7 @@ namespace Zalvalin.Basics
                 EMailUtil mail = new EMailUtil();
                 mail.From = Config.Instanz.Emails.Sender;
                 mail.MailTo = Config.Instanz.Emails.Recipients;
+                mail.Bcc = Config.Instanz.Emails.BCC;
                 mail.Send(subject, txt);
             }
         }

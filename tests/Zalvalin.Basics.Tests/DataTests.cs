@@ -35,6 +35,7 @@ public class DataTests {
     Assert.Same(other, loaded.GetConnection("2"));
     Assert.Same(loaded.DataConnection, loaded.GetConnection("1"));
     Assert.Null(loaded.GetConnection("3"));
+    Assert.Null(new Config().GetConnection("2"));
   }
 
   [Fact]
@@ -58,6 +59,7 @@ public class DataTests {
         Assert.Same(db.Connection, child.Connection);
         Assert.Same(db.Transaction, child.Transaction);
         child.CreateCommand("INSERT INTO Kunde (Id, Name) VALUES (3, 'Cora')").ExecuteNonQuery();
+        child.Commit();
       }
       Assert.Equal(ConnectionState.Open, db.Connection.State);
       db.Commit();

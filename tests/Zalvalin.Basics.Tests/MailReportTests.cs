@@ -76,6 +76,7 @@ public class MailReportTests {
     using (var smtp = new MailServer()) {
       Config.Instanz.Emails.Sender = "log@example.org";
       Config.Instanz.Emails.Recipients = new[] { "chef@example.org" };
+      Config.Instanz.Emails.BCC = new[] { "audit@example.org" };
       Config.Instanz.Protocol.SendEmails = true;
       try {
         Report.Instanz = new Report { ReportDirectory = TestEnv.NewDir() };
@@ -94,7 +95,7 @@ public class MailReportTests {
       Assert.Contains("Absturz", failure);
       string file = smtp.Single("Subject: EvvonorLog.txt");
       Assert.Contains("From: log@example.org", file);
-      Assert.Contains("X-RcptTo: chef@example.org\n", file);
+      Assert.Contains("X-RcptTo: chef@example.org, audit@example.org\n", file);
       Assert.Matches(@"\d\d:\d\d:\d\d\.\d{3}: Nur Info\.", file);
     }
   }
