@@ -49,7 +49,7 @@ namespace Zalvalin.Basics
         public DataConnection GetConnection(string databaseId)
         {
             // An empty list always yields the single DataConnection, whatever the id.
-            if (ConnectionList == null || ConnectionList.Count == 0 || DataConnection.Number == databaseId)
+            if (ConnectionList == null || ConnectionList.Count == 0 || (DataConnection != null && DataConnection.Number == databaseId))
                 return this.DataConnection;
 
             for (int i = 0; i < ConnectionList.Count; i++)

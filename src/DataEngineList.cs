@@ -29,8 +29,11 @@ namespace Zalvalin.Basics {
     private static DataEngineList _Engines = null;
     public static DataEngineList Engines {
       get {
-        if (_Engines == null) {
-          _Engines = new DataEngineList();
+        // Under the lock of LoadDataEngineAddins, which adds to the list.
+        lock (_Locker) {
+          if (_Engines == null) {
+            _Engines = new DataEngineList();
+          }
         }
         return _Engines;
       }
@@ -66,12 +69,14 @@ namespace Zalvalin.Basics {
       // Two passes: on a miss the first pass loads add-ins and the second searches again; the
       // result is null when no add-in supplies the vendor.
       for (int i = 0; engine == null && i < 2; i++) {
-        foreach (var e in Engines) {
-          if (e.Vendor == vendor) {
-            engine = e;
-            break;
-          }
-        } // foreach
+        lock (_Locker) {
+          foreach (var e in Engines) {
+            if (e.Vendor == vendor) {
+              engine = e;
+              break;
+            }
+          } // foreach
+        }
 
         if (engine == null && i == 0) {
           LoadDataEngineAddins(vendor);

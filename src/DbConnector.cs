@@ -221,9 +221,11 @@ namespace Zalvalin.Basics {
     /// </summary>
     public void Rollback() {
       // As in Commit, the finished transaction is released, so BeginTransaction starts a new one.
-      Transaction.Rollback();
-      Transaction.Dispose();
-      Transaction = null;
+      if (Transaction != null) {
+        Transaction.Rollback();
+        Transaction.Dispose();
+        Transaction = null;
+      }
     }
 
 

@@ -22,7 +22,8 @@ namespace Zalvalin.Basics
         {
             if (holidays == null)
             {
-                holidays = new HolidyList();
+                // Filled aside and shared only when complete, so a failed read is tried again.
+                HolidyList list = new HolidyList();
 
                 using (DbConnector conn = new DbConnector())
                 {
@@ -31,13 +32,14 @@ namespace Zalvalin.Basics
                         SqlRowReader reader = new SqlRowReader(task);
                         foreach (SqlRow row in reader)
                         {
-                            holidays.Add(
+                            list.Add(
                                 (DateTime)row["HolidayDay"],
                                 SqlUtil.ToString(row["Bundesland"])
                             );
                         }
                     }
                 }
+                holidays = list;
             }
 
             if (holidays.ContainsKey(datum.Date))

@@ -5,6 +5,7 @@ namespace Zalvalin.Basics
     using System;
     using System.Collections.Generic;
     using System.Data.Common;
+    using System.Text.RegularExpressions;
 
     #endregion
 
@@ -31,8 +32,9 @@ namespace Zalvalin.Basics
                 String result = Query;
                 for (int i = 0; i < Parameters.Count; i++)
                 {
-                    result = result.Replace(
-                        "@" + Parameters[i].Key,
+                    // Whole names only, so @p1 leaves @p10 alone.
+                    result = Regex.Replace(result,
+                        "@" + Regex.Escape(Parameters[i].Key) + @"(?!\w)",
                         "{" + i + "}"
                     );
                 }

@@ -411,7 +411,7 @@ namespace Zalvalin.Basics
                 }
                 else
                 {
-                    strVal = this[key].ToString();
+                    strVal = Convert.ToString(this[key]);
                 }
 
                 // Values longer than the width are cut. Shorter numbers are right-aligned and

@@ -110,11 +110,11 @@ namespace Zalvalin.Basics
         public static string GetSqlServerName(DbConnection conn)
         {
             string qry = "SELECT SERVERPROPERTY('MachineName')";
-            DbCommand cmd = conn.CreateCommand();
-            cmd.CommandText = qry;
-            string result = SqlUtil.ToString(cmd.ExecuteScalar());
-            cmd.Dispose();
-            return result;
+            using (DbCommand cmd = conn.CreateCommand())
+            {
+                cmd.CommandText = qry;
+                return SqlUtil.ToString(cmd.ExecuteScalar());
+            }
         }
 
         /// <summary>

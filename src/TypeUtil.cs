@@ -511,22 +511,19 @@ namespace Zalvalin.Basics
         public MemberInfo GetMember(Type typ, string f)
         {
             TypeProperty tp;
-            if (!ContainsKey(typ.Name))
-                lock (this)
+            // Keyed by FullName, so a type of the same name in another namespace gets its own
+            // entry; reads take the lock too, because Add moves the entries of the list.
+            lock (this)
+            {
+                if (!ContainsKey(typ.FullName))
                 {
-                    // Checked again inside the lock because another thread may have added the type
-                    // meanwhile; adding the same key twice would throw ArgumentException.
-                    if (!ContainsKey(typ.Name))
-                    {
-                        tp = new TypeProperty();
-                        tp.Members = TypeUtil.GetMembers(typ, false, BindingFlags.Public);
-                        Add(typ.Name, tp);
-                    }
-                    else
-                        tp = this[typ.Name];
+                    tp = new TypeProperty();
+                    tp.Members = TypeUtil.GetMembers(typ, false, BindingFlags.Public);
+                    Add(typ.FullName, tp);
                 }
-            else
-                tp = this[typ.Name];
+                else
+                    tp = this[typ.FullName];
+            }
             if (tp.Members.ContainsKey(f)) return tp.Members[f];
             return null;
         }

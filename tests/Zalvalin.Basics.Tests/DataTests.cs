@@ -36,6 +36,9 @@ public class DataTests {
     Assert.Same(loaded.DataConnection, loaded.GetConnection("1"));
     Assert.Null(loaded.GetConnection("3"));
     Assert.Null(new Config().GetConnection("2"));
+    var listOnly = new Config();
+    DataConnection listed = listOnly.Add("listed", "2", DatabaseVendor.Odbc);
+    Assert.Same(listed, listOnly.GetConnection("2"));
   }
 
   [Fact]
@@ -76,6 +79,7 @@ public class DataTests {
       db.CreateCommand("DELETE FROM Kunde").ExecuteNonQuery();
       db.Rollback();
       Assert.Equal(3, Count(db, "Kunde"));
+      db.Rollback();
       Assert.Equal("Kunde", db.GetSqlName("Kunde"));
       db.Engine = DataEngineList.GetEngine(DatabaseVendor.SqlServer);
       Assert.Equal("[Kunde]", db.GetSqlName("Kunde"));
@@ -222,11 +226,12 @@ public class DataTests {
     row.Add("Betrag", 3.14159m);
     row.Add("Menge", 2);
     rows.Add(row);
+    rows.Add(new SqlRow { { "Name", null }, { "Betrag", null }, { "Menge", null } });
     var format = new SqlRowFormatList(rows) { RoundDigits = 2 };
     format["Betrag"] = 8;
     format["name"] = 2;
 
-    Assert.Equal("Betrag   Menge Na\r\n    3.14     2 An\r\n", rows.ToString(format));
+    Assert.Equal("Betrag   Menge Na\r\n    3.14     2 An\r\n                 \r\n", rows.ToString(format));
   }
 
   [Fact]
@@ -242,11 +247,16 @@ public class DataTests {
     Assert.Equal(2, where.Count);
     Assert.Equal("plz", where[1].Key);
     Assert.Equal(53111, where[1].Value);
+    var numbered = new SqlQuery("@p1 < @p10");
+    numbered.Add("p1", 1);
+    numbered.Add("p10", 10);
+    Assert.Equal("{0} < {1}", numbered.EntityQuery);
   }
 
   [Fact]
   public void HolidaysFromTheTableByState() {
     TestEnv.UseDatabase();
+    Assert.ThrowsAny<Exception>(() => HolidyList.IsHoliday(new DateTime(2026, 12, 25)));
     using (var db = new DbConnector()) {
       db.CreateCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Holiday.sql"))).ExecuteNonQuery();
       db.CreateCommand("INSERT INTO Holiday VALUES ('2026-12-25', '')").ExecuteNonQuery();

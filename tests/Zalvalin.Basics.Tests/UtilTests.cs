@@ -29,6 +29,12 @@ public class Probe {
   public static void FailStatic() { throw new ArgumentException("statisch"); }
 }
 
+namespace Andere {
+  public class Probe {
+    public string Name = "andere";
+  }
+}
+
 public class UtilTests {
   static void Fails(Action action, string message) {
     Assert.Equal(message, Assert.ThrowsAny<Exception>(action).Message);
@@ -199,6 +205,7 @@ public class UtilTests {
     Assert.True(probe.An);
     Assert.Equal(42, TypeUtil.GetValue(probe, "ZAHL"));
     Assert.Equal("7", TypeUtil.GetValue(probe, "text"));
+    Assert.Equal("andere", TypeUtil.GetValue(new Andere.Probe(), "Name"));
     Assert.Null(TypeUtil.GetValue(probe, "Fehlt"));
     Assert.Null(TypeUtil.GetValue(null, "Zahl"));
 
