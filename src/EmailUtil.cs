@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net.Mail;
 using System.Collections.Generic;
 using System.Text;
@@ -131,11 +132,16 @@ namespace Zalvalin.Basics {
         }
         emailMessage.BodyEncoding = System.Text.Encoding.UTF8;
 
-        // This branch does not reuse the Attachment objects; it creates MailAttachment objects
-        // from att.Name.
+        // This branch does not reuse the Attachment objects: MailAttachment takes a path, so
+        // each content is written under att.Name to a temp folder of its own.
         if (Attachments != null) {
           foreach (var att in Attachments) {
-            emailMessage.Attachments.Add(new MailAttachment(att.Name));
+            string file = Path.Combine(FileUtil.GetTempDirectory(false), Guid.NewGuid().ToString("N"), att.Name);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            using (FileStream fs = File.Create(file))
+              att.ContentStream.CopyTo(fs);
+            FileUtil.TempFiles.Add(file);
+            emailMessage.Attachments.Add(new MailAttachment(file));
           }
         }
         // SmtpMail.SmtpServer is static and so shared by the whole process.
@@ -144,6 +150,7 @@ namespace Zalvalin.Basics {
       }
       else
         mailClient.Send(message);
+      mailClient.Dispose();
 
     }
 

@@ -25,7 +25,7 @@ namespace Zalvalin.Basics
         {
             if (inLocalFolder)
             {
-                string basis = AppDomain.CurrentDomain.BaseDirectory;
+                string basis = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                 if (Zeichen.Eq(Path.GetFileName(basis), "Bin"))
                     basis = Path.GetDirectoryName(basis);
                 string temp = Path.Combine(basis, "Temp");

@@ -111,11 +111,16 @@ namespace Zalvalin.Basics
                 // A line starting with a colon is kept whole as Name.
                 Name = t;
             }
-            else if (t[0] == '\t' || t[0] == ' ')
+            else if (t.StartsWith("\t") || t.StartsWith(" "))
             {
                 // A leading tab or space marks a continuation line: it gets no Name, and its Value
                 // drops that first character.
                 Value = t.Substring(1);
+            }
+            else if (pos < 0)
+            {
+                // A line without a colon, an empty one too, is kept whole as Name, with no Value.
+                Name = t;
             }
             else
             {
@@ -129,8 +134,9 @@ namespace Zalvalin.Basics
                     Name = splitter[0];
                     for (int i = 1; i < splitter.Length; i++)
                     {
+                        // A bare parameter such as QUOTED-PRINTABLE gets an empty value.
                         string[] aparams = splitter[i].Split('=');
-                        Attrs.Add(aparams[0], aparams[1]);
+                        Attrs.Add(aparams[0], aparams.Length > 1 ? aparams[1] : "");
                     }
                 }
             }
@@ -154,9 +160,17 @@ namespace Zalvalin.Basics
         public void Read(VCalendar reader)
         {
 
+            int nested = 0;
             while (!reader.EndOfStream)
             {
                 VLine line = reader.ReadLine();
+                // The lines of a nested block such as VALARM belong to it, not to the event.
+                if ("BEGIN".Eq(line.Name)) nested++;
+                if (nested > 0)
+                {
+                    if ("END".Eq(line.Name)) nested--;
+                    continue;
+                }
                 if (Zeichen.Eq(line.Name, "DTSTAMP")) TimeStamp = line.ToDateTime();
                 if ("UID".Eq(line.Name))
                 {

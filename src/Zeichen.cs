@@ -40,13 +40,13 @@ namespace Zalvalin.Basics
         /// <summary>
         /// Only the casing found at the first match is replaced, everywhere it occurs. Other
         /// casings of subtxt stay unchanged; for example "aXbxb" with "x" -&gt; "_" becomes
-        /// "a_bxb". A null subtxt leaves the text unchanged.
+        /// "a_bxb". A null or empty subtxt leaves the text unchanged.
         /// </summary>
         static public string Replace(string txt, string subtxt, string reptxt)
         {
             if (txt == null) return txt;
             int pos = IndexOf(txt, subtxt);
-            if (pos >= 0)
+            if (pos >= 0 && subtxt.Length > 0)
             {
                 string sub = txt.Substring(pos, subtxt.Length);
                 txt = txt.Replace(sub, reptxt);
@@ -236,7 +236,7 @@ namespace Zalvalin.Basics
 
         static public bool IsNullOrEmpty(object value)
         {
-            if (typeof(string).IsInstanceOfType(value))
+            if (value == null || typeof(string).IsInstanceOfType(value))
             {
                 return string.IsNullOrEmpty((string)Convert.ToString(value));
             }
@@ -245,7 +245,7 @@ namespace Zalvalin.Basics
 
         static public bool IsNullOrEmptyTrim(object value)
         {
-            if (typeof(string).IsInstanceOfType(value))
+            if (value == null || typeof(string).IsInstanceOfType(value))
             {
                 return string.IsNullOrWhiteSpace((string)Convert.ToString(value));
             }

@@ -42,11 +42,15 @@ public class MailReportTests {
       Config.Instanz.Smtp.EnableSsl = true;
       Config.Instanz.Smtp.User = "user";
       Config.Instanz.Smtp.Password = "secret";
-      new EMailUtil { From = "a@example.org", MailTo = new[] { "b@example.org" }, CC = new[] { "c@example.org" } }.Send("Ssl", "Body 465");
+      var sender = new EMailUtil { From = "a@example.org", MailTo = new[] { "b@example.org" }, CC = new[] { "c@example.org" } };
+      sender.Attachments.Add(new Attachment(new MemoryStream(Encoding.UTF8.GetBytes("Inhalt 465")), "anhang.txt"));
+      sender.Send("Ssl", "Body 465");
 
       string mail = smtp.Single("Subject: Ssl");
       Assert.Contains("X-RcptTo: b@example.org, c@example.org", mail);
       Assert.Contains("Body 465", mail);
+      Assert.Contains("filename=\"anhang.txt\"", mail);
+      Assert.Contains("Inhalt 465", mail);
     }
   }
 

@@ -57,10 +57,11 @@ public class UtilTests {
   [Fact]
   public void VCalendarReadsEventsWithFoldedLines() {
     string file = Path.Combine(TestEnv.NewDir(), "termine.vcs");
-    File.WriteAllText(file, "BEGIN:VCALENDAR\r\nVERSION:1.0\r\nPRODID:Test\r\nMETHOD:PUBLISH\r\n"
+    File.WriteAllText(file, "BEGIN:VCALENDAR\r\nVERSION:1.0\r\nPRODID:Test\r\nMETHOD:PUBLISH\r\nX-OHNE-WERT\r\n"
       + "BEGIN:VEVENT\r\nUID:1\r\nDTSTART:20261224T180000Z\r\nDTEND:20261224T203000Z\r\nSUMMARY:Bescherung\r\n"
-      + "DESCRIPTION:Erst essen,\r\n\t dann Geschenke\r\nLOCATION:Wohnzimmer: oben\r\nEND:VEVENT\r\n"
-      + "BEGIN:VEVENT\r\nDTSTART;VALUE=DATE:20261231\r\nSUMMARY:Silvester\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n");
+      + "DESCRIPTION:Erst essen,\r\n\t dann Geschenke\r\nLOCATION:Wohnzimmer: oben\r\n"
+      + "BEGIN:VALARM\r\nDESCRIPTION:Erinnerung\r\nEND:VALARM\r\nEND:VEVENT\r\n"
+      + "BEGIN:VEVENT\r\nDTSTART;VALUE=DATE:20261231\r\nSUMMARY;QUOTED-PRINTABLE:Silvester\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n\r\n");
     var calendar = new VCalendar();
     calendar.Read(file);
 
@@ -76,6 +77,7 @@ public class UtilTests {
     Assert.Equal("Erst essen, dann Geschenke", first.Description);
     Assert.Equal("Wohnzimmer: oben", first.Location);
     Assert.Equal(new DateTime(2026, 12, 31), calendar.Events[1].Start);
+    Assert.Equal("Silvester", calendar.Events[1].Summary);
     Assert.Equal("DATE", calendar.Lines.Single(l => l.Eq("dtstart") && l.Attrs.Count > 0).Attrs["VALUE"]);
   }
 
@@ -112,6 +114,8 @@ public class UtilTests {
     Assert.Equal(2, Zeichen.IndexOf("abCd", "cD"));
     Assert.Equal(-1, Zeichen.IndexOf(null, "c"));
     Assert.Equal("a_bxb", Zeichen.Replace("aXbxb", "x", "_"));
+    Assert.True(Zeichen.IsNullOrEmpty(null));
+    Assert.True(Zeichen.IsNullOrEmptyTrim(null));
     Assert.Equal(" ab", Zeichen.TrimRight(" ab \t\r\n"));
     Assert.True(Zeichen.Contains("Hallo", "LL"));
     Assert.True(Zeichen.EndsWith("Hallo", "LO"));
