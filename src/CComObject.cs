@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Runtime.InteropServices;
 
 namespace Zalvalin.Basics {
 
@@ -52,7 +53,7 @@ namespace Zalvalin.Basics {
                 try {
                     // An object that cannot be fetched is ignored here; the code falls back to
                     // creating a new instance.
-                    mComObject = Activator.GetObject(mType, progid);
+                    mComObject = Marshal.GetActiveObject(progid);
                 }
                 catch {
                     mComObject = null;

@@ -181,6 +181,7 @@ namespace Zalvalin.Basics
                             ss.Stop();
                             ss.WaitForStatus(ServiceControllerStatus.Stopped);
                         }
+                        ss.Dispose();
                         mgr.Uninstall(servicename, strInstanz);
                         Console.Out.WriteLine("Dienst wurde deinstalliert.");
                     }

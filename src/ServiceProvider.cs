@@ -79,6 +79,7 @@ namespace Zalvalin.Basics
             if (sc != null)
             {
                 if(sc.Status == ServiceControllerStatus.Stopped) sc.Start();
+                sc.Dispose();
                 return true;
             }
             return false;
@@ -94,6 +95,7 @@ namespace Zalvalin.Basics
             if (sc != null)
             {
                 if(sc.Status != ServiceControllerStatus.Stopped) sc.Stop();
+                sc.Dispose();
                 return true;
             }
             return false;
