@@ -15,7 +15,7 @@ namespace Zalvalin.Basics
         /// </summary>
         /// <param name="type"></param>
         /// <returns></returns>
-        public static MembersList GetMembers(Type type, bool primitivesOnly = false, BindingFlags flags = (BindingFlags)BindingFlags.Public)    // :)
+        public static MembersList GetMembers(Type type, bool primitivesOnly = false, BindingFlags flags = BindingFlags.Public)    // :)
         {
             // The dictionary ignores case, so a property whose name differs from a field only in
             // case is skipped below and the field wins.
@@ -263,7 +263,7 @@ namespace Zalvalin.Basics
                     // FormatException for DateTime and gives null for DateTime?.
                     if (fieldType.Equals(typeof(DateTime)) && !typeof(DateTime).IsInstanceOfType(value))
                     {
-                        value = (DateTime)Convert.ToDateTime(value);
+                        value = Convert.ToDateTime(value);
                     }
                     else if (fieldType.Equals(typeof(DateTime?)) && !typeof(DateTime?).IsInstanceOfType(value) && !typeof(DateTime).IsInstanceOfType(value))
                     {
@@ -271,7 +271,7 @@ namespace Zalvalin.Basics
                         if (string.IsNullOrEmpty(sVal))
                             value = null;
                         else
-                            value = (DateTime?)Convert.ToDateTime(value);
+                            value = Convert.ToDateTime(value);
                     }
                 }
                 else

@@ -84,7 +84,7 @@ namespace Zalvalin.Basics
         {
             if (String.IsNullOrEmpty(value) == false)
             {
-                return value.Length < length ? value : value.Substring(0, length).ToString();
+                return value.Length < length ? value : value.Substring(0, length);
             }
             else
             {
@@ -96,7 +96,7 @@ namespace Zalvalin.Basics
         {
             if (String.IsNullOrEmpty(value) == false)
             {
-                return value.Length - length < 0 ? value : value.Substring(value.Length - length).ToString();
+                return value.Length - length < 0 ? value : value.Substring(value.Length - length);
             }
             else
             {
@@ -238,7 +238,7 @@ namespace Zalvalin.Basics
         {
             if (value == null || typeof(string).IsInstanceOfType(value))
             {
-                return string.IsNullOrEmpty((string)Convert.ToString(value));
+                return string.IsNullOrEmpty(Convert.ToString(value));
             }
             return false;
         }
@@ -247,7 +247,7 @@ namespace Zalvalin.Basics
         {
             if (value == null || typeof(string).IsInstanceOfType(value))
             {
-                return string.IsNullOrWhiteSpace((string)Convert.ToString(value));
+                return string.IsNullOrWhiteSpace(Convert.ToString(value));
             }
             return false;
         }
