@@ -41,13 +41,11 @@ namespace Zalvalin.Basics {
 
     public DataConnection ToDataConnection(string connString) {
       // Provider stays unset here, while OdbcDataEngine fills it.
-      DataConnection result = new DataConnection { Vendor = Vendor, ConnectionString = connString };
-      return result;
+      return new DataConnection { Vendor = Vendor, ConnectionString = connString };
     }
 
     public DataEngine Clone() {
-      DataEngine result = (DataEngine)TypeUtil.Clone(this, true);
-      return result;
+      return (DataEngine)TypeUtil.Clone(this, true);
     }
 
 

@@ -174,8 +174,7 @@ namespace Zalvalin.Basics {
     }
 
     public SqlCursor CreateCursor(string sql) {
-      var result = new SqlCursor(CreateCommand(sql));
-      return result;
+      return new SqlCursor(CreateCommand(sql));
     }
 
 

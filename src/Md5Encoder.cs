@@ -19,8 +19,7 @@ namespace Zalvalin.Basics
             UTF8Encoding encoder = new UTF8Encoding();
             MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
             byte[] hashedBytes = md5.ComputeHash(encoder.GetBytes(phrase));         //Berechnung der MD5-Daten
-            String encodedString = Convert.ToBase64String(hashedBytes);
-            return encodedString;
+            return Convert.ToBase64String(hashedBytes);
         }
 
         /// <summary>
@@ -49,8 +48,7 @@ namespace Zalvalin.Basics
             {
                 using (MD5 md5 = System.Security.Cryptography.MD5.Create())
                 {
-                    byte[] hash = md5.ComputeHash(mem);
-                    return hash;
+                    return md5.ComputeHash(mem);
                 }
             }
         }
@@ -70,8 +68,7 @@ namespace Zalvalin.Basics
             {
                 using (MD5 md5 = System.Security.Cryptography.MD5.Create())
                 {
-                    byte[] hash = md5.ComputeHash(fs);
-                    return hash;
+                    return md5.ComputeHash(fs);
                 }
             }
         }

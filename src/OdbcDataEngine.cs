@@ -31,8 +31,7 @@ namespace Zalvalin.Basics {
     public string ParamNamePrefix { get { return ""; } }
 
     public DbConnection CreateConnection(string connString) {
-      OdbcConnection conn = new OdbcConnection(connString);
-      return conn;
+      return new OdbcConnection(connString);
     }
 
     public object CreateFactory() {
@@ -41,8 +40,7 @@ namespace Zalvalin.Basics {
 
     public DataConnection ToDataConnection(string connString) {
       // Provider carries the engine name "Odbc".
-      DataConnection result = new DataConnection { Vendor = Vendor, ConnectionString = connString, Provider = Name };
-      return result;
+      return new DataConnection { Vendor = Vendor, ConnectionString = connString, Provider = Name };
     }
 
     public void RenderSql(SqlWhereClause where) {

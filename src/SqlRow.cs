@@ -755,18 +755,15 @@ namespace Zalvalin.Basics
 
         public static implicit operator SqlRowReader(System.Data.SqlClient.SqlCommand cmd)
         {
-            SqlRowReader inst = new SqlRowReader(cmd);
-            return inst;
+            return new SqlRowReader(cmd);
         }
         public static implicit operator SqlRowReader(System.Data.SqlClient.SqlDataReader sqlreader)
         {
-            SqlRowReader inst = new SqlRowReader(sqlreader);
-            return inst;
+            return new SqlRowReader(sqlreader);
         }
         public static implicit operator SqlRowReader(System.Data.Common.DbDataReader sqlreader)
         {
-            SqlRowReader inst = new SqlRowReader(sqlreader);
-            return inst;
+            return new SqlRowReader(sqlreader);
         }
         /// <summary>
         /// Checks if field name exists

@@ -369,8 +369,7 @@ namespace Zalvalin.Basics
             {
                 // The lookup ignores case and returns null for an unknown class; other failures
                 // are swallowed and also yield null.
-                var type = assembly.GetType(className, false, true);
-                return type;
+                return assembly.GetType(className, false, true);
             }
             catch
             {

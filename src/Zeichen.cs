@@ -301,8 +301,7 @@ namespace Zalvalin.Basics
             }
             // Restores the two padding characters removed by ToShortGuid. Input that is not a
             // 22-character short id throws a FormatException.
-            Guid g = new Guid(Convert.FromBase64String(shortGuid + "=="));
-            return g;
+            return new Guid(Convert.FromBase64String(shortGuid + "=="));
         }
     }
 }

@@ -112,8 +112,7 @@ namespace Zalvalin.Basics {
 
       // Two-digit year, e.g. "dd.MM.yyyy" becomes "dd.MM.yy".
       var format = cInfo.DateTimeFormat.ShortDatePattern.Replace("yyyy", "yy");
-      string result = date.Value.ToString(format, cInfo);
-      return result;
+      return date.Value.ToString(format, cInfo);
     }
 
 
