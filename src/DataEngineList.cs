@@ -14,13 +14,12 @@ namespace Zalvalin.Basics {
   public class DataEngineList : List<IDataEngine> {
 
     private DataEngineList() {
-      { DataEngine engine = new DataEngine();
+      DataEngine engine = new DataEngine();
       engine.Name = "SQL Server";
       engine.Vendor = DatabaseVendor.SqlServer;
       engine.Driver = typeof(SqlConnection);
       engine.DriverName = typeof(SqlConnection).FullName;
       Add(engine);
-      ; }
 
       Add(new OdbcDataEngine());
     }

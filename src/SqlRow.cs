@@ -503,9 +503,9 @@ namespace Zalvalin.Basics
             this.Columns.Clear();
             this.Clear();
             // Felddefinitionen holen
-            foreach (System.Data.DataColumn contraintsCol in dataTable.Columns)
+            foreach (System.Data.DataColumn column in dataTable.Columns)
             {
-                this.Columns.Add(new SqlField(contraintsCol.ColumnName, contraintsCol.DataType));
+                this.Columns.Add(new SqlField(column.ColumnName, column.DataType));
             }
             // alle Daten übernehmen
             foreach (System.Data.DataRow row in dataTable.Rows)
@@ -598,9 +598,9 @@ namespace Zalvalin.Basics
             this.Columns.Clear();
             this.Clear();
             // Felddefinitionen holen
-            foreach (System.Data.DataColumn contraintsCol in dataTable.Columns)
+            foreach (System.Data.DataColumn column in dataTable.Columns)
             {
-                this.Columns.Add(new SqlField(contraintsCol.ColumnName, contraintsCol.DataType));
+                this.Columns.Add(new SqlField(column.ColumnName, column.DataType));
             }
         }
 

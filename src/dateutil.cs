@@ -45,21 +45,21 @@ namespace Zalvalin.Basics {
     /// </summary>
     public static string ToIntervall(DateTime? d1, DateTime? d2, CultureInfo cInfo, string until) {
       String result = "";
-      DateTime needed = DateTime.MinValue;
+      DateTime start = DateTime.MinValue;
       if (d1.HasValue) {
         if (d1.Value.Year == DateTime.Today.Year)
           result += DateUtil.ToString(d1, cInfo, "g");
         else
           result += DateUtil.ToString(d1, cInfo, "g");
-        needed = d1.Value;
+        start = d1.Value;
       }
       if (d2.HasValue && (d2 > d1 || d1 == null)) {
         result += " " + until + " ";
         DateTime d = d2.Value;
         // Only an end on the same date as the start prints just its time.
-        if (d.Date == needed.Date)
+        if (d.Date == start.Date)
           result += DateUtil.ToString(d, cInfo, "t");
-        else if (d.Year == needed.Year)
+        else if (d.Year == start.Year)
           result += DateUtil.ToString(d, cInfo, "g");
         else
           result += DateUtil.ToString(d, cInfo, "g");
