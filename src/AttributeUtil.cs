@@ -9,7 +9,7 @@ namespace Zalvalin.Basics {
     /// </summary>
     public static class AttributeUtil {
 
-        #region Classes
+        #region Methods
 
         /// <summary>
         /// GetAttributedTypeList
